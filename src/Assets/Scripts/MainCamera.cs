@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class MainCamera : MonoBehaviour
+{
+    void Awake()
+    {
+        if (GameManager.iPad) return;
+
+        var camera = GetComponent<Camera>();
+
+        const float target = 0.5633803f;
+
+        //アプリの解像度
+        var nowAspect = (float)Screen.width / Screen.height;
+
+        //今のaspectと目的のaspect比
+        float c = nowAspect / target;
+
+        //目的のorthographicSize
+        var hoge = camera.orthographicSize;
+
+        //補正値
+        var fuga = 1f / c;
+
+        camera.orthographicSize = hoge * fuga;
+    }
+
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -25,7 +25,7 @@ public class RakutenManager : SingletonMono<RakutenManager>
 
     void Start()
     {
-        if (GameManager.LanguageType != GameManager.Language.JAPANESE ) return;
+        if (GameManager.LanguageType != GameManager.Language.Japanese ) return;
 
         RakutenReward.GetInstance();
 
@@ -85,7 +85,7 @@ public class RakutenManager : SingletonMono<RakutenManager>
     static bool log;
     public static void LogAction()
     {
-        if (GameManager.LanguageType != GameManager.Language.JAPANESE && !log) return;
+        if (GameManager.LanguageType != GameManager.Language.Japanese && !log) return;
         log = true;
 
         RakutenReward.GetInstance().LogAction("YOUR_ACTION_CODE");

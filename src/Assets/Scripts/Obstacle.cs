@@ -640,7 +640,7 @@ public class Obstacle : MonoBehaviour
     {
         var prefab = Resources.Load("PopUpText") as GameObject;
         GameObject popText = Instantiate(prefab);
-        popText.transform.SetParent(mainCanvas, false);
+        popText.transform.SetParent(mainCanvas.transform, false);
 
         Text popUp = popText.GetComponent<Text>();
         popUp.rectTransform.anchoredPosition = screenPosition;
@@ -658,7 +658,7 @@ public class Obstacle : MonoBehaviour
         var prefab = Resources.Load("TimerIcon") as GameObject;
         GameObject timer = Instantiate(prefab);
 
-        timer.transform.SetParent(mainCanvas, false);
+        timer.transform.SetParent(mainCanvas.transform, false);
         timer.GetComponent<RectTransform>().anchoredPosition = screenPosition;
     }
 

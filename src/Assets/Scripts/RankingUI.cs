@@ -46,6 +46,9 @@ public class RankingUI : BaseUI
 
     public static RankingUI Instance;
 
+    const float tweenSpeed = 0.5f;
+    const float tweenBackSpeed = 0.3f;
+
     void Awake()
     {
         base.Hide();

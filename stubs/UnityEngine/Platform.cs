@@ -86,7 +86,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Func<GameObject>> prefabBuilders = new Dictionary<string, Func<GameObject>>();
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
-        public static string folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        public static string folder = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources");
 
         /// <summary>The host registers the prefabs that the game loads by path; each is built once, when first asked for.</summary>
         public static void RegisterPrefab(string path, Func<GameObject> build) { prefabBuilders[path] = build; prefabs.Remove(path); }

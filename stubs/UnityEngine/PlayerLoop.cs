@@ -205,15 +205,15 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-                foreach (var c in go.components.ToArray()) DestroyNow(c);
+                foreach (var c in go.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
                 go.transform._parent?.children.Remove(go.transform);
-                go.destroyed = true;
+                go.destroyed = go.transform.destroyed = true;
                 objects.Remove(go);
             }
             else if (obj is Component c)
             {
-                if (c is Transform) { if (c.gameObject != null && !c.gameObject.destroyed) { DestroyNow(c.gameObject); return; } }
-                else if (c is MonoBehaviour m)
+                if (c is Transform) { DestroyNow(c.gameObject); return; }
+                if (c is MonoBehaviour m)
                 {
                     DisableComponent(m);
                     if (m.awoken) Send(m, "OnDestroy");

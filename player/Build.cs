@@ -53,6 +53,8 @@ static class Build
     {
         var go = Go(name, parent);
         var group = go.Add<CanvasGroup>();
+        group.alpha = 0;
+        group.interactable = group.blocksRaycasts = false;
         var ui = go.Add<T>();
         ui.canvasGroup = group;
         return ui;

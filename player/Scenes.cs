@@ -179,8 +179,9 @@ static class Scenes
 
     static GameObject ReviewUIPrefab()
     {
-        var root = Canvas("ReviewUICanvas");
-        var ui = Ui<ReviewUI>("ReviewUI", root.transform);
+        var root = Canvas("ReviewUI");
+        var ui = root.gameObject.Add<ReviewUI>();
+        ui.canvasGroup = root.gameObject.Add<CanvasGroup>();
         ui.canvasGroup.alpha = 0;
         ui.ui = Image("ui", ui.transform);
         ui.bg = Image("bg", ui.transform).Scale(0, 0);

@@ -94,9 +94,9 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray()) if (c.resumeAt <= Time.now + eps) Step(c);
             try { onTweenUpdate?.Invoke(dt); } catch (Exception e) { Debug.LogException(e); }
             foreach (var m in Running()) if (m.started) Send(m, "LateUpdate");
+            if (pendingScene != null) DoLoad();
             foreach (var d in destroys.ToArray())
                 if (d.at <= Time.now + eps) { destroys.Remove(d); DestroyNow(d.obj); }
-            if (pendingScene != null) DoLoad();
         }
 
         /// <summary>A physics contact of a and b: triggers when either collider is one, else collisions.</summary>

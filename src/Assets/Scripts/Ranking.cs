@@ -389,7 +389,7 @@ public class Ranking
         Action<NCMBException> saveAllRank = delegate (NCMBException _e) // 歴代ランキング保存処理
         {
             // ランキング反映処理（サーバーを介さないため擬似的に）
-            if (allRankList.Exists(n => n.Score <= score))
+            if (allRankList.Count < maxRank || allRankList.Exists(n => n.Score <= score))
             {
                 if (allRankList.Exists(n => n.UserId == userId))
                 {
@@ -463,7 +463,7 @@ public class Ranking
                             else // リストに自身の名前なし
                             {
                                 // リストにランキングに入っているスコアあり
-                                if (objList.Exists(n => System.Convert.ToInt32(n[Key.Score.ToString()]) <= score))
+                                if (objList.Count < maxRank || objList.Exists(n => System.Convert.ToInt32(n[Key.Score.ToString()]) <= score))
                                 {
                                     // 新規作成
                                     NCMBObject obj = new NCMBObject(RankingClassName);

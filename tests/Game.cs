@@ -16,8 +16,16 @@ public sealed class Game : IDisposable
     readonly StringWriter output = new StringWriter();
     readonly TextWriter console = Console.Out;
 
+    // the game's static state as a fresh start of the app has it
+    static readonly (FieldInfo field, object value)[] statics = typeof(GameManager).Assembly.GetTypes()
+        .Where(t => !t.ContainsGenericParameters)
+        .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+        .Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToArray();
+
     public Game(Action seed = null, string lang = "en_US.UTF-8", string dir = null)
     {
+        foreach (var (field, value) in statics)
+            field.SetValue(null, value is System.Collections.IList ? Activator.CreateInstance(value.GetType()) : value);
         Dir = dir ?? Directory.CreateTempSubdirectory("poppinballz").FullName;
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Dir);
         Environment.SetEnvironmentVariable("LANG", lang);
@@ -65,6 +73,15 @@ public sealed class Game : IDisposable
         obstacle.SetUp(hp, name, data.Type, data.Sprite);
         return obstacle;
     }
+
+    /// <summary>The player's Tag#N name of an object.</summary>
+    public static string Spec(Component c) =>
+        $"{c.tag}#{PlayerLoop.Objects().Where(o => o.activeInHierarchy && o.tag == c.tag).ToList().IndexOf(c.gameObject) + 1}";
+
+    public string Hit(Component a, Component b) => Run($"contact {Spec(a)} {Spec(b)}");
+
+    /// <summary>Game over at the danger line, then the continue screen after 2 s.</summary>
+    public string GameOver() => Run($"contact {Spec(Obstacle(ObstacleParameter.Name.Square))} DangerLine#1", "wait 3");
 
     public static Ball Ball(int n = 1) => StageController.Instance.ballList[n - 1];
 

@@ -113,7 +113,8 @@ public class TitleTests
     {
         using var game = new Game(lang: "ja_JP.UTF-8");
         game.ToStage();
-        game.Run("contact Obstacle#1 DangerLine#1", "wait 6", "click btnSkip", "wait 5");
+        game.GameOver();
+        game.Run("wait 3", "click btnSkip", "wait 5");
         game.Run("click btnHome", "wait 4");
         var badge = TitleController.Instance.rakutenBadge;
         Assert.True(badge.activeSelf);

@@ -23,6 +23,7 @@ public class RakutenReward
 {
     static RakutenReward instance;
     int unclaimed;
+    static RakutenReward() { UnityEngine.PlayerLoop.onReset += () => instance = null; }
     public static RakutenReward GetInstance() => instance ??= new RakutenReward();
 
     public void LogAction(string actionCode)

@@ -163,6 +163,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
+            PlayerLoop.Register(c);
             return c;
         }
         public Component AddComponent(Type type)

@@ -53,8 +53,14 @@ namespace UnityEngine
         internal static void Register(GameObject go) => objects.Add(go);
         internal static IEnumerable<Component> LiveComponents() =>
             objects.ToArray().Where(o => !o.destroyed && !o.asset).SelectMany(o => o.components.ToArray()).Where(c => !c.destroyed);
+        // the game's scripts (the engine's own components take no messages)
+        static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
+        internal static void Register(Component c)
+        {
+            if (c is MonoBehaviour m && c.GetType().Assembly != typeof(PlayerLoop).Assembly) scripts.Add(m);
+        }
         static IEnumerable<MonoBehaviour> Running() =>
-            LiveComponents().OfType<MonoBehaviour>().ToList().Where(m => !m.destroyed && m.awoken && m.isActiveAndEnabled);
+            scripts.ToArray().Where(m => !m.destroyed && m.awoken && m.isActiveAndEnabled);
 
         // ---------- host API ----------
         public static void RegisterScene(int buildIndex, string name, Action build) => scenes[buildIndex] = (name, build);
@@ -70,7 +76,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in objects.ToArray()) if (go.transform._parent == null) DestroyNow(go);
-            objects.Clear(); coroutines.Clear(); destroys.Clear(); later.Clear();
+            objects.Clear(); scripts.Clear(); coroutines.Clear(); destroys.Clear(); later.Clear();
             pendingScene = null; SceneManager.active = default; SceneManager.ClearEvents();
             Time.now = 0; Time.frameCount = 0;
             onReset?.Invoke();
@@ -219,6 +225,7 @@ namespace UnityEngine
                     if (m.awoken) Send(m, "OnDestroy");
                 }
                 c.gameObject.components.Remove(c);
+                if (c is MonoBehaviour) scripts.Remove((MonoBehaviour)c);
                 c.destroyed = true;
             }
             else obj.destroyed = true;

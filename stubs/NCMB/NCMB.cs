@@ -82,11 +82,22 @@ namespace NCMB
             return this;
         }
 
+        // a store that cannot be read answers as a server that cannot be reached
         public void FindAsync(Action<List<T>, NCMBException> callback)
         {
-            IEnumerable<NCMBObject> found = Store.All(className).Where(o => conditions.All(c => c(o)));
-            if (orderKey != null) found = found.OrderByDescending(o => Value(o, orderKey), Comparer<object>.Create(Compare));
-            callback(found.Take(Limit).Cast<T>().ToList(), null);
+            List<T> list;
+            try
+            {
+                IEnumerable<NCMBObject> found = Store.All(className).Where(o => conditions.All(c => c(o)));
+                if (orderKey != null) found = found.OrderByDescending(o => Value(o, orderKey), Comparer<object>.Create(Compare));
+                list = found.Take(Limit).Cast<T>().ToList();
+            }
+            catch (Exception e) when (e is IOException || e is JsonException)
+            {
+                callback(null, new NCMBException(e.Message));
+                return;
+            }
+            callback(list, null);
         }
     }
 

@@ -200,6 +200,18 @@ public class StageTests
     }
 
     [Fact]
+    public void TheDangerWarningComesWithPinchRowsAndGoesAtTheContinue()
+    {
+        using var game = new Game();
+        game.ToStage();
+        Assert.DoesNotContain("DANGER", game.Run("show"));
+        Assert.Contains("DangerArea/Text: DANGER", game.Run("wait 30", "show"));
+        game.GameOver();
+        game.Run("click btnContinue", "wait 1");
+        Assert.DoesNotContain("DANGER", game.Run("show"));
+    }
+
+    [Fact]
     public void ResultShowsScoreAndBestAndItsVideoGivesDiamonds()
     {
         using var game = new Game(() => PlayerPrefs.SetInt("BestScore", 50));

@@ -36,15 +36,9 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = Clone(original);
-            var go = clone as GameObject ?? ((Component)clone).gameObject;
-            go.transform.position = position;
-            go.transform.rotation = rotation;
-            return (T)clone;
-        }
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+            (T)Clone(original, t => { t.position = position; t.rotation = rotation; });
 
         public static void Destroy(Object obj, float t = 0f) => PlayerLoop.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => PlayerLoop.DestroyImmediate(obj);
@@ -60,7 +54,7 @@ namespace UnityEngine
         // --- Instantiate: clone the hierarchy, then copy the serialized fields with references remapped ---
         static readonly Assembly engine = typeof(Object).Assembly;
 
-        static Object Clone(Object original)
+        static Object Clone(Object original, Action<Transform> place)
         {
             var srcGo = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
@@ -69,6 +63,7 @@ namespace UnityEngine
                 if (pair.Key is Component src) CopyFields(src, (Component)pair.Value, map);
             clone.transform._parent = null;
             clone.name = srcGo.name + "(Clone)";
+            place?.Invoke(clone.transform);
             if (clone.activeInHierarchy) PlayerLoop.Wake(clone);
             return map[original];
         }

@@ -7,7 +7,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public static Camera main
         {
@@ -34,7 +33,7 @@ namespace UnityEngine
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
     public class Rigidbody2D : Component
     {
-        public float mass = 1, gravityScale = 1, drag, angularDrag = 0.05f, angularVelocity, rotation;
+        public float mass = 1, gravityScale = 1, drag, angularDrag = 0.05f, angularVelocity;
         public Vector2 velocity;
         public RigidbodyType2D bodyType;
     }
@@ -73,10 +72,9 @@ namespace UnityEngine
         public float volume = 1f;
         public AudioClip clip;
         public bool isPlaying { get; private set; }
-        public AudioClip lastOneShot { get; private set; }
         public void Play() => isPlaying = clip != null;
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip c) => lastOneShot = c;
+        public void PlayOneShot(AudioClip c) { }
     }
 
     public class ParticleSystem : Component
@@ -108,7 +106,7 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component { public bool enabled = true; }
+    public class Renderer : Component { }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;

@@ -171,9 +171,6 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)components.FirstOrDefault(c => c is T && !c.destroyed);
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
-        public T GetComponentInChildren<T>() =>
-            GetComponent<T>() is T t && t != null ? t : transform.children.Select(c => c.gameObject.GetComponentInChildren<T>()).FirstOrDefault(x => x != null);
-        public bool CompareTag(string t) => tag == t;
     }
 
     public class Component : Object
@@ -185,8 +182,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public bool CompareTag(string t) => gameObject.tag == t;
     }
 
     public class Behaviour : Component
@@ -213,11 +208,7 @@ namespace UnityEngine
         internal bool awoken, started, onEnabled;
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
-    }
+    public class ScriptableObject : Object { }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.app.poppinballz";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static int targetFrameRate { get; set; } = -1;
-        public static string dataPath => AppContext.BaseDirectory;
         public static string persistentDataPath
         {
             get
@@ -61,7 +60,6 @@ namespace UnityEngine
     public static class Input
     {
         public static Touch[] touches { get; set; } = new Touch[0];
-        public static int touchCount => touches.Length;
     }
 
     public static class PlayerPrefs
@@ -78,7 +76,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
         public static void SetString(string key, string value) => Data[key] = value;
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var v) ? v : defaultValue;
-        public static void DeleteKey(string key) => Data.Remove(key);
         public static void Save() => File.WriteAllText(file, JsonSerializer.Serialize(Data));
     }
 
@@ -136,7 +133,6 @@ namespace UnityEngine
     {
         public static int errorCount { get; set; }
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine(message);
         public static void LogError(object message) { errorCount++; Console.Error.WriteLine("error: " + message); }
         public static void LogException(Exception e) { errorCount++; Console.Error.WriteLine("exception: " + e); }
     }

@@ -16,8 +16,6 @@ namespace UnityEngine
         public static float time => (float)now;
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     public class YieldInstruction { }
@@ -78,7 +76,7 @@ namespace UnityEngine
             foreach (var go in objects.ToArray()) if (go.transform._parent == null) DestroyNow(go);
             objects.Clear(); scripts.Clear(); coroutines.Clear(); destroys.Clear(); later.Clear();
             pendingScene = null; SceneManager.active = default; SceneManager.ClearEvents();
-            Time.now = 0; Time.frameCount = 0;
+            Time.now = 0;
             onReset?.Invoke();
         }
 
@@ -92,7 +90,6 @@ namespace UnityEngine
         {
             Time.deltaTime = Time.unscaledDeltaTime = dt;
             Time.now += dt;
-            Time.frameCount++;
             foreach (var a in later.ToArray()) { later.Remove(a); Guard(a); }
             foreach (var m in Running()) if (!m.started && !m.destroyed) { m.started = true; Send(m, "Start"); }
             foreach (var m in Running()) if (m.started) Send(m, "FixedUpdate");

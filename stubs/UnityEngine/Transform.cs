@@ -60,15 +60,8 @@ namespace UnityEngine
             get => Quaternion.Euler(eulerAngles.x, eulerAngles.y, eulerAngles.z);
             set => eulerAngles = value.eulerAngles;
         }
-        public Quaternion localRotation
-        {
-            get => Quaternion.Euler(localEulerAngles.x, localEulerAngles.y, localEulerAngles.z);
-            set => localEulerAngles = value.eulerAngles;
-        }
 
         public void SetAsLastSibling() { if (_parent != null) { _parent.children.Remove(this); _parent.children.Add(this); } }
-        public void SetAsFirstSibling() { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(0, this); } }
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
 
         // a name or a/b path among the children
         public Transform Find(string path)

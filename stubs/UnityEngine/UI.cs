@@ -7,8 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public abstract class UnityEventBase
@@ -16,7 +14,6 @@ namespace UnityEngine.Events
         // a call as the scene holds it: a handler of an object, with the string argument it switches on
         internal readonly List<(Object target, string method, string arg)> persistent = new List<(Object, string, string)>();
         public void AddPersistentListener(Object target, string method, string arg = null) => persistent.Add((target, method, arg));
-        public int GetPersistentEventCount() => persistent.Count;
         protected void InvokePersistent()
         {
             foreach (var (target, method, arg) in persistent.ToArray())
@@ -37,15 +34,7 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        UnityAction calls;
-        public void AddListener(UnityAction call) => calls += call;
-        public void RemoveListener(UnityAction call) => calls -= call;
-        public void RemoveAllListeners() => calls = null;
-        public void Invoke()
-        {
-            InvokePersistent();
-            calls?.Invoke();
-        }
+        public void Invoke() => InvokePersistent();
     }
 }
 
@@ -137,8 +126,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        public bool vertical = true, horizontal;
-        public RectTransform content;
+        public bool vertical = true;
     }
 
     public class CanvasScaler : MonoBehaviour

@@ -83,6 +83,13 @@ public sealed class Game : IDisposable
     /// <summary>Game over at the danger line, then the continue screen after 2 s.</summary>
     public string GameOver() => Run($"contact {Spec(Obstacle(ObstacleParameter.Name.Square))} DangerLine#1", "wait 3");
 
+    /// <summary>Game over, the continue skipped, then the result (or the rank-in first).</summary>
+    public void SkipToResult()
+    {
+        GameOver();
+        Run("wait 3", "click btnSkip", "wait 5");
+    }
+
     public static Ball Ball(int n = 1) => StageController.Instance.ballList[n - 1];
 
     public void Dispose()

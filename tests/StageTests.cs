@@ -216,8 +216,7 @@ public class StageTests
     {
         using var game = new Game(() => PlayerPrefs.SetInt("BestScore", 50));
         game.ToStage();
-        game.GameOver();
-        game.Run("wait 3", "click btnSkip", "wait 5");
+        game.SkipToResult();
         Assert.Equal("0", ResultUI.Instance.textScore.text);
         Assert.Equal("50", ResultUI.Instance.textBest.text);
         Assert.Contains("clicked btnRewardVideo", game.Run("click btnRewardVideo", "wait 5"));
@@ -231,8 +230,7 @@ public class StageTests
     {
         using var game = new Game();
         game.ToStage();
-        void ToResult() { game.GameOver(); game.Run("wait 3", "click btnSkip", "wait 5"); }
-        ToResult();
+        game.SkipToResult();
         game.Run("click btnShop", "wait 2");
         Assert.Equal(1f, ItemShopUI.Instance.canvasGroup.alpha);
         game.Run("wait 2", "click btnClose", "wait 4", "click btnRank", "wait 3");
@@ -242,7 +240,7 @@ public class StageTests
         game.Run("click btnRetry", "wait 2");
         Assert.NotSame(first, StageController.Instance);
         game.Run("wait 5");
-        ToResult();
+        game.SkipToResult();
         game.Run("click btnHome", "wait 2");
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
     }
@@ -253,8 +251,7 @@ public class StageTests
         using var game = new Game();
         game.ToStage();
         game.Hit(Game.Ball(), Game.Obstacle(ObstacleParameter.Name.Square, 5));
-        game.GameOver();
-        game.Run("wait 3", "click btnSkip", "wait 5");
+        game.SkipToResult();
         Assert.Contains("[popup] ERROR: Please enter letters", game.Run("type inputField", "click btnEnter"));
         var store = Path.Combine(game.Dir, "ncmb.json");
         Assert.False(File.Exists(store) && File.ReadAllText(store).Contains("WeekRanking"));
@@ -293,8 +290,8 @@ public class StageTests
         using var game = new Game();
         game.ToStage();
         game.Hit(Game.Ball(), Game.Obstacle(ObstacleParameter.Name.Square, 5));
-        game.GameOver();
-        game.Run("wait 3", "click btnSkip", "wait 5", "type inputField Bob", "click btnEnter", "wait 3", "click btnClose", "wait 6");
+        game.SkipToResult();
+        game.Run("type inputField Bob", "click btnEnter", "wait 3", "click btnClose", "wait 6");
         Assert.Contains("[twitter] I just scored 1! / Poppin' Ballz / https://play.google.com/store/apps/details?id=com.app.poppinballz / #PoppinBallz", game.Run("click btnShare"));
     }
 

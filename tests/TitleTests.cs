@@ -113,8 +113,7 @@ public class TitleTests
     {
         using var game = new Game(lang: "ja_JP.UTF-8");
         game.ToStage();
-        game.GameOver();
-        game.Run("wait 3", "click btnSkip", "wait 5");
+        game.SkipToResult();
         game.Run("click btnHome", "wait 4");
         var badge = TitleController.Instance.rakutenBadge;
         Assert.True(badge.activeSelf);

@@ -435,8 +435,7 @@ public class StageController : MonoBehaviour
         var time = levelParameter.LevelList[level - 1].MakeBallWaitTime;
         if (time <= 0f) return;
         var percent = levelParameter.LevelList[level - 1].PowerUpRate;
-        var power = ProbabilityCalclator.DetectFromPercent(percent);
-        tweenAddBall = DOVirtual.DelayedCall(time, () => AddBall(power)).SetLoops(-1);
+        tweenAddBall = DOVirtual.DelayedCall(time, () => AddBall(ProbabilityCalclator.DetectFromPercent(percent))).SetLoops(-1);
     }
 
     public void AddCashPoint(int point = 1)

@@ -124,11 +124,13 @@ public class StageTests
         using var game = new Game();
         game.ToStage();
         for (int i = 0; i < 9; i++) global::Ball.BasePowerUp();
+        var level2 = GameManager.Instance.levelParameter.LevelList[1];
+        level2.MakeBallWaitTime = 0.1f;
+        level2.PowerUpRate = 50;
         for (int i = 0; i < 3; i++) game.Hit(Game.Ball(), Game.Obstacle(ObstacleParameter.Name.Square, 45));
         var stage = StageController.Instance;
         Assert.Equal(2, stage.level);
         Assert.Equal("2", Game.Text("textLevel").text);
-        var level2 = GameManager.Instance.levelParameter.LevelList[1];
         var raised = stage.rowList.Where(r => r.name == "Row" && r.transform.position.y >= StageController.limitRowPosY)
             .SelectMany(r => r.GetComponent<Row>().obsList).Where(o => !o.item).ToList();
         Assert.NotEmpty(raised);
@@ -137,6 +139,13 @@ public class StageTests
         game.Run("wait 0.5");
         Assert.Equal(0.2f, Game.Field<LevelSlider>(stage, "levelSlider").slider.value, 2);
         Assert.True(stage.ballList.Count >= stage.minBall);
+        // the level's balls come powered up at its rate, a roll for each ball
+        int made = stage.ballList.Count;
+        game.Run("wait 3");
+        var powers = stage.ballList.Skip(made).Select(b => b.powerUpPoint).ToList();
+        Assert.True(powers.Count > 20);
+        Assert.Contains(1, powers);
+        Assert.Contains(2, powers);
     }
 
     [Fact]
@@ -197,6 +206,13 @@ public class StageTests
         var output = other.Run("wait 3", "click btnSkip", "wait 2");
         Assert.Contains("[ad] interstitial shown", output);
         Assert.Equal(1f, ResultUI.Instance.canvasGroup.alpha);
+        // an interstitial asked for while none is ready still goes on
+        bool went = false;
+        AdInterstitial.Show();
+        other.Run("wait 0.02");
+        AdInterstitial.Show(() => went = true);
+        other.Run("wait 0.02");
+        Assert.True(went);
     }
 
     [Fact]
@@ -221,6 +237,13 @@ public class StageTests
         Assert.Equal("50", ResultUI.Instance.textBest.text);
         Assert.Contains("clicked btnRewardVideo", game.Run("click btnRewardVideo", "wait 5"));
         Assert.Equal(300, GameManager.cashPoint);
+        // a video asked for before the next one is available gives nothing, then or at a later video
+        AdVideo.Show(null);
+        game.Run("wait 0.02");
+        ResultUI.Instance.OnClickRewardVideo();
+        game.Run("wait 0.02");
+        AdVideo.Show(null);
+        game.Run("wait 5");
         game.Restart();
         Assert.Equal(300, GameManager.cashPoint);
     }

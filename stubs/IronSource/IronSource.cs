@@ -1,6 +1,7 @@
 // Plain stand-in for the ironSource ads SDK: no ad network here. Says on standard output what the user
 // would see (`[ad] …`). A reward video is available after init; an interstitial is ready a frame after
-// load; a shown ad raises its opened, rewarded and closed events on a later frame.
+// load; a shown ad raises its opened, rewarded and closed events on a later frame, and the next video is
+// available a frame after that; a show with no ad ready or available fails on a later frame.
 using System;
 using UnityEngine;
 
@@ -65,6 +66,8 @@ public static class IronSourceEvents
         onInterstitialAdShowSucceededEvent?.Invoke();
         onInterstitialAdClosedEvent?.Invoke();
     }
+    internal static void InterstitialShowFailed() => onInterstitialAdShowFailedEvent?.Invoke(new IronSourceError(509, "No ads to show"));
+    internal static void VideoShowFailed() => onRewardedVideoAdShowFailedEvent?.Invoke(new IronSourceError(509, "No ads to show"));
     internal static void VideoAvailable(bool available) => onRewardedVideoAvailabilityChangedEvent?.Invoke(available);
     internal static void VideoShown(string placement)
     {
@@ -79,9 +82,9 @@ public static class IronSourceEvents
 public class IronSource
 {
     public static IronSource Agent { get; } = new IronSource();
-    bool initialized, interstitialReady;
+    bool initialized, interstitialReady, videoShowing;
 
-    IronSource() { PlayerLoop.onReset += () => initialized = interstitialReady = false; }
+    IronSource() { PlayerLoop.onReset += () => initialized = interstitialReady = videoShowing = false; }
 
     public void init(string appKey, params string[] adUnits)
     {
@@ -102,17 +105,22 @@ public class IronSource
     public bool isInterstitialReady() => interstitialReady;
     public void showInterstitial()
     {
-        if (!interstitialReady) return;
+        if (!interstitialReady) { PlayerLoop.Later(IronSourceEvents.InterstitialShowFailed); return; }
         interstitialReady = false;
         Console.WriteLine("[ad] interstitial shown");
         PlayerLoop.Later(IronSourceEvents.InterstitialShown);
     }
 
-    public bool isRewardedVideoAvailable() => initialized;
+    public bool isRewardedVideoAvailable() => initialized && !videoShowing;
     public void showRewardedVideo(string placementName)
     {
-        if (!initialized) return;
+        if (!isRewardedVideoAvailable()) { PlayerLoop.Later(IronSourceEvents.VideoShowFailed); return; }
+        videoShowing = true;
         Console.WriteLine($"[ad] reward video shown ({placementName})");
-        PlayerLoop.Later(() => IronSourceEvents.VideoShown(placementName));
+        PlayerLoop.Later(() =>
+        {
+            IronSourceEvents.VideoShown(placementName);
+            PlayerLoop.Later(() => { videoShowing = false; IronSourceEvents.VideoAvailable(true); });
+        });
     }
 }

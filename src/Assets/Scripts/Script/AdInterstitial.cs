@@ -49,7 +49,7 @@ public class AdInterstitial : SingletonMono<AdInterstitial> {
         Load ();
     }
     void InterstitialAdShowSucceededEvent () {}
-    void InterstitialAdShowFailedEvent (IronSourceError error) {}
+    void InterstitialAdShowFailedEvent (IronSourceError error) { InterstitialAdClosedEvent (); }
     void InterstitialAdClickedEvent (){}
     void InterstitialAdClosedEvent (){
         if (callback != null) {

@@ -51,7 +51,7 @@ public class AdVideo : SingletonMono<AdVideo> {
     void RewardedVideoAdStartedEvent () {}
     void RewardedVideoAdEndedEvent () {}
     void RewardedVideoAdRewardedEvent (IronSourcePlacement placement) {}
-    void RewardedVideoAdShowFailedEvent (IronSourceError error) {}
+    void RewardedVideoAdShowFailedEvent (IronSourceError error) { callback = null; }
 
     public static void Show (Action cb = null) {
         IronSource.Agent.showRewardedVideo ("DefaultRewardedVideo");

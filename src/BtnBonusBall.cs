@@ -64,12 +64,12 @@ public class BtnBonusBall : MonoBehaviour
             .SetEase(Ease.OutCubic)
             .OnComplete(() =>
             {
-                var scall = new Vector2(0.15f, 0.15f);
+                var scale = new Vector2(0.15f, 0.15f);
 
                 loopTween = DOVirtual.DelayedCall(1.5f, () =>
                     {
                         // もったいないサイン
-                        transform.DOPunchScale(scall, 0.25f, 1);
+                        transform.DOPunchScale(scale, 0.25f, 1);
                     },true)
                     .SetLoops(-1)
                     .OnUpdate(() =>

@@ -32,7 +32,7 @@ public class ContinueUI : BaseUI
     }
 
     // コンテニューした回数
-    public static int contineCount { get; private set; }
+    public static int continueCount { get; private set; }
 
     // コンテニューを使用したかどうか
     // また、コンテニューを使用してリザルト遷移したときBGMの切り分けのため
@@ -94,7 +94,7 @@ public class ContinueUI : BaseUI
         canBeDisplayed = false;
         transform.SetAsLastSibling();
 
-        contineCount++;
+        continueCount++;
 
         // CanvasGroup設定
         canvasGroup.alpha = 1f;
@@ -115,7 +115,7 @@ public class ContinueUI : BaseUI
         const float fillAmount = 1f;
         circleGuage.fillAmount = fillAmount;
         timer = maxTimer;
-        Tween tween1 = null, tween2 = null;
+        Tween timerTween = null, gaugeTween = null;
 
         // タイマー停止処理
         Action stopTween = () =>
@@ -124,8 +124,8 @@ public class ContinueUI : BaseUI
             canvasGroup.interactable = false;
 
             // 画面遷移などしたらとまる
-            tween1.Kill();
-            tween2.Kill();
+            timerTween.Kill();
+            gaugeTween.Kill();
         };
 
         moveTimer = DOTween.To(() => circleGuage.fillAmount, (n) => circleGuage.fillAmount = n, 0f, maxTimer)
@@ -136,11 +136,11 @@ public class ContinueUI : BaseUI
             .OnStart(() =>
             {
                 canvasGroup.interactable = true;
-                tween1 = DOTween.To(() => timer, (n) => timer = n, 0f, maxTimer)
+                timerTween = DOTween.To(() => timer, (n) => timer = n, 0f, maxTimer)
                     .SetEase(Ease.Linear);
 
                 // ゲージを拡大縮小
-                tween2 = circleGuage.transform.DOScale(1.1f, 0.5f)
+                gaugeTween = circleGuage.transform.DOScale(1.1f, 0.5f)
                     .SetLoops(-1, LoopType.Yoyo);
 
                 btnSkip.image.rectTransform.DOScale(1f, 0.5f)

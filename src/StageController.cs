@@ -236,9 +236,9 @@ public class StageController : MonoBehaviour
             else
             {
                 time = 0.2f;
-                var amont = new Vector2(0.45f, 0.45f);
-                rightFlipper.transform.DOPunchScale(amont, time, 1);
-                leftFlipper.transform.DOPunchScale(amont, time, 1);
+                var amount = new Vector2(0.45f, 0.45f);
+                rightFlipper.transform.DOPunchScale(amount, time, 1);
+                leftFlipper.transform.DOPunchScale(amount, time, 1);
             }
             yield return new WaitForSeconds(time);
         }
@@ -514,12 +514,12 @@ public class StageController : MonoBehaviour
         CoroutineUtils.CallWaitForSeconds(2f, transition);
 
         //全てのボールを破壊する
-        var newBallist = new List<Ball>();
+        var newBallList = new List<Ball>();
         for (int i = 0; i < ballList.Count; i++)
         {
-            newBallist.Add(ballList[i]);
+            newBallList.Add(ballList[i]);
         }
-        newBallist.ForEach(n => RemoveBall(n));
+        newBallList.ForEach(n => RemoveBall(n));
 
         SoundManager.PlaySe(SoundManager.Se.GAME_OVER);
     }

@@ -198,7 +198,7 @@ public class StageTests
         game.Run("wait 5");
         game.GameOver();
         Assert.Equal(1f, ResultUI.Instance.canvasGroup.alpha);
-        Assert.Equal(1, ContinueUI.contineCount);
+        Assert.Equal(1, ContinueUI.continueCount);
 
         using var other = new Game();
         other.ToStage();

@@ -14,15 +14,15 @@ public class MainCamera : MonoBehaviour
         var nowAspect = (float)Screen.width / Screen.height;
 
         //今のaspectと目的のaspect比
-        float c = nowAspect / target;
+        float ratio = nowAspect / target;
 
         //目的のorthographicSize
-        var hoge = camera.orthographicSize;
+        var size = camera.orthographicSize;
 
         //補正値
-        var fuga = 1f / c;
+        var correction = 1f / ratio;
 
-        camera.orthographicSize = hoge * fuga;
+        camera.orthographicSize = size * correction;
     }
 
     void Start()

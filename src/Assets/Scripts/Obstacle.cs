@@ -181,7 +181,7 @@ public class Obstacle : MonoBehaviour
     /// <summary>
     /// ゆっくり回転
     /// </summary>
-    void Spin1()
+    void SlowSpin()
     {
         var duration = 2f;
 
@@ -196,7 +196,7 @@ public class Obstacle : MonoBehaviour
     /// <summary>
     /// ちょっとはやく回転
     /// </summary>
-    void Spin2()
+    void QuickSpin()
     {
         var duration = 1f;
         var delay = 1.5f;
@@ -295,7 +295,7 @@ public class Obstacle : MonoBehaviour
             coll = poly;
         };
 
-        Action triangleCollider2 = () => {
+        Action bigTriangleCollider = () => {
             var poly = gameObject.AddComponent<PolygonCollider2D>();
 
             Vector2[] points = null;
@@ -320,11 +320,11 @@ public class Obstacle : MonoBehaviour
                     break;
                 case ObstacleParameter.Name.SpinSquare:
                     squareCollider.Invoke(65);
-                    Spin1();
+                    SlowSpin();
                     break;
                 case ObstacleParameter.Name.SpinTriangle:
                     triangleCollider.Invoke();
-                    Spin1();
+                    SlowSpin();
                     break;
                 case ObstacleParameter.Name.Bumper:
                     circleCollider.Invoke(34.5f);
@@ -342,15 +342,15 @@ public class Obstacle : MonoBehaviour
                     circleCollider.Invoke(75);
                     break;
                 case ObstacleParameter.Name.Triangle:
-                    triangleCollider2.Invoke();
+                    bigTriangleCollider.Invoke();
                     break;
                 case ObstacleParameter.Name.SpinSquare:
                     squareCollider.Invoke(130);
-                    Spin1();
+                    SlowSpin();
                     break;
                 case ObstacleParameter.Name.SpinTriangle:
-                    triangleCollider2.Invoke();
-                    Spin1();
+                    bigTriangleCollider.Invoke();
+                    SlowSpin();
                     break;
             }
         }
@@ -366,23 +366,23 @@ public class Obstacle : MonoBehaviour
                     circleCollider.Invoke(35f);
                     break;
                 case ObstacleParameter.Name.Plus:
-                    Spin2();
+                    QuickSpin();
                     circleCollider.Invoke(20.5f);
                     break;
                 case ObstacleParameter.Name.PowerUp:
-                    Spin2();
+                    QuickSpin();
                     circleCollider.Invoke(20.5f);
                     break;
                 case ObstacleParameter.Name.Stop:
-                    Spin2();
+                    QuickSpin();
                     circleCollider.Invoke(20.5f);
                     break;
                 case ObstacleParameter.Name.ScallUp:
-                    Spin2();
+                    QuickSpin();
                     circleCollider.Invoke(20.5f);
                     break;
                 case ObstacleParameter.Name.BaseUp:
-                    Spin2();
+                    QuickSpin();
                     circleCollider.Invoke(20.5f);
                     break;
             }

@@ -210,14 +210,14 @@ public class Ranking
     private static void Load()
     {
         // 今週ランキング取得
-        NCMBQuery<NCMBObject> wQurey = new NCMBQuery<NCMBObject>(WeekRankingClassName);
+        NCMBQuery<NCMBObject> weekQuery = new NCMBQuery<NCMBObject>(WeekRankingClassName);
         // 今週（月曜午前４時リセット）以内のスコアを対象とする
-        wQurey.WhereGreaterThanOrEqualTo(updateDateKey, searchDateTime);
+        weekQuery.WhereGreaterThanOrEqualTo(updateDateKey, searchDateTime);
         // スコアの大きい順に並べる
-        wQurey.OrderByDescending(Key.Score.ToString());
+        weekQuery.OrderByDescending(Key.Score.ToString());
         // 上位マクシマムランクまで限定
-        wQurey.Limit = maxRank;
-        wQurey.FindAsync((List<NCMBObject> objList, NCMBException e) =>
+        weekQuery.Limit = maxRank;
+        weekQuery.FindAsync((List<NCMBObject> objList, NCMBException e) =>
         {
             if (e != null)
             {
@@ -258,12 +258,12 @@ public class Ranking
         });
 
         // 歴代ランキング取得
-        NCMBQuery<NCMBObject> aQurey = new NCMBQuery<NCMBObject>(RankingClassName);
+        NCMBQuery<NCMBObject> allQuery = new NCMBQuery<NCMBObject>(RankingClassName);
         // スコアの大きい順に並べる
-        aQurey.OrderByDescending(Key.Score.ToString());
+        allQuery.OrderByDescending(Key.Score.ToString());
         // 上位マクシマムランクまで限定
-        aQurey.Limit = maxRank;
-        aQurey.FindAsync((List<NCMBObject> objList, NCMBException e) =>
+        allQuery.Limit = maxRank;
+        allQuery.FindAsync((List<NCMBObject> objList, NCMBException e) =>
         {
             if (e != null)
             {
@@ -293,9 +293,9 @@ public class Ranking
         });
 
         // プレイヤー数
-        NCMBQuery<NCMBObject> pQurey = new NCMBQuery<NCMBObject>(PlayerCountClassName);
-        pQurey.OrderByDescending(Key.Count.ToString());
-        pQurey.FindAsync((List<NCMBObject> objList, NCMBException e) =>
+        NCMBQuery<NCMBObject> playerCountQuery = new NCMBQuery<NCMBObject>(PlayerCountClassName);
+        playerCountQuery.OrderByDescending(Key.Count.ToString());
+        playerCountQuery.FindAsync((List<NCMBObject> objList, NCMBException e) =>
         {
             if (e != null)
             {
@@ -421,10 +421,10 @@ public class Ranking
                 // サーバーに問い合わせ
                 if (_e == null)
                 {
-                    NCMBQuery<NCMBObject> aQurey = new NCMBQuery<NCMBObject>(RankingClassName);
-                    aQurey.OrderByDescending(Key.Score.ToString());
-                    aQurey.Limit = maxRank;
-                    aQurey.FindAsync((List<NCMBObject> objList, NCMBException e) =>
+                    NCMBQuery<NCMBObject> allQuery = new NCMBQuery<NCMBObject>(RankingClassName);
+                    allQuery.OrderByDescending(Key.Score.ToString());
+                    allQuery.Limit = maxRank;
+                    allQuery.FindAsync((List<NCMBObject> objList, NCMBException e) =>
                     {
                         if (e != null)
                         {
@@ -490,11 +490,11 @@ public class Ranking
         };
 
         // サーバー反映処理
-        NCMBQuery<NCMBObject> w2Qurey = new NCMBQuery<NCMBObject>(WeekRankingClassName);
-        w2Qurey.WhereGreaterThanOrEqualTo(updateDateKey, searchDateTime);
-        w2Qurey.WhereEqualTo(Key.UserId.ToString(), userId);
-        w2Qurey.Limit = maxRank;
-        w2Qurey.FindAsync((List<NCMBObject> objList, NCMBException e) =>
+        NCMBQuery<NCMBObject> ownWeekQuery = new NCMBQuery<NCMBObject>(WeekRankingClassName);
+        ownWeekQuery.WhereGreaterThanOrEqualTo(updateDateKey, searchDateTime);
+        ownWeekQuery.WhereEqualTo(Key.UserId.ToString(), userId);
+        ownWeekQuery.Limit = maxRank;
+        ownWeekQuery.FindAsync((List<NCMBObject> objList, NCMBException e) =>
         {
             if (e != null)
             {

@@ -127,21 +127,21 @@ public class Row : MonoBehaviour
         makeRowCountForBigRow++;
 
         //1行あたりに出現する総オブジェクト数の決定
-        var tempDict1 = new Dictionary<int, int> ();
+        var obsCountDict = new Dictionary<int, int> ();
         for (var i = 1; i <= stageParameter.RowObstacleTotalProbability.Count; i++) {
-            tempDict1.Add (i, stageParameter.RowObstacleTotalProbability [i - 1]);
+            obsCountDict.Add (i, stageParameter.RowObstacleTotalProbability [i - 1]);
         }
 
-        var obsCount = ProbabilityCalclator.DetermineFromDict (tempDict1);
+        var obsCount = ProbabilityCalclator.DetermineFromDict (obsCountDict);
 
         //1行あたりの障害物一覧の決定
         var obsIndList = new List<int> ();
-        var tempDict2 = new Dictionary<int, int> ();
+        var obsPosDict = new Dictionary<int, int> ();
         for (var i = 0; i < stageParameter.RowObstacleEachProbability.Count; i++) {
-            tempDict2.Add (i, stageParameter.RowObstacleEachProbability [i]);
+            obsPosDict.Add (i, stageParameter.RowObstacleEachProbability [i]);
         }
         while (obsIndList.Count < obsCount) {
-            var ind = ProbabilityCalclator.DetermineFromDict (tempDict2);
+            var ind = ProbabilityCalclator.DetermineFromDict (obsPosDict);
             if (obsIndList.Exists (x => x.Equals (ind)))
                 continue;
                 
@@ -163,10 +163,10 @@ public class Row : MonoBehaviour
                 //障害物のセットアップ
                 int ind = ProbabilityCalclator.DetermineFromDict (obsDict);
                 ObstacleParameter.Name nameType = (ObstacleParameter.Name)System.Enum.ToObject (typeof(ObstacleParameter.Name), ind);
-                ObstacleParameter.Type typeNum = obstacleParameter.DataList [ind].Type;
+                ObstacleParameter.Type obsType = obstacleParameter.DataList [ind].Type;
                 Sprite sprite = obstacleParameter.DataList [ind].Sprite;
 
-                obstacles [i].SetUp (hp, nameType, typeNum, sprite);
+                obstacles [i].SetUp (hp, nameType, obsType, sprite);
 
                 //障害物一覧に加える
                 obsList.Add (obstacles [i]);

@@ -19,9 +19,9 @@ public class Share
 
     static bool init;
 
-    static string msg1 = "Try to beat me!\nPoppin' Ballz";
+    static string rankInMsg = "Try to beat me!\nPoppin' Ballz";
 
-    static string msg2 {
+    static string resultMsg {
         get{ return string.Format ("I just scored {0}!\nPoppin' Ballz", StageController.score); }
     }
 
@@ -35,9 +35,9 @@ public class Share
     {
         switch (type) {
         case Type.RankIn:
-            return string.Format ("{0}\n{1}\n{2}", msg1, storeUrl, hashTag);
+            return string.Format ("{0}\n{1}\n{2}", rankInMsg, storeUrl, hashTag);
         default:
-            return string.Format ("{0}\n{1}\n{2}", msg2, storeUrl, hashTag);
+            return string.Format ("{0}\n{1}\n{2}", resultMsg, storeUrl, hashTag);
         }
     }
 

@@ -103,27 +103,27 @@ public class BigRow : MonoBehaviour {
         }
 
         // 2XのX座標決定
-        Dictionary<int, int> dictB = new Dictionary<int, int> ();
+        Dictionary<int, int> bigPosDict = new Dictionary<int, int> ();
         for (var i = 0; i < stageParameter.BigObstaclePosNumProbability.Count; i ++) {
-            dictB.Add (i, stageParameter.BigObstaclePosNumProbability [i]);
+            bigPosDict.Add (i, stageParameter.BigObstaclePosNumProbability [i]);
         }
 
-        var bigPosX = ProbabilityCalclator.DetermineFromDict <int> (dictB);
+        var bigPosX = ProbabilityCalclator.DetermineFromDict <int> (bigPosDict);
         bigObstacle.rect.anchoredPosition = new Vector2 (init2xPosX [bigPosX], 0);
 
-        var rand = 0;
+        var bigInd = 0;
         if (obstacleParameter.BigDataList.FindAll (n => n.Probability.Equals (0)).Count < obstacleParameter.BigDataList.Count) {
-            var dict = new Dictionary<int, int> ();
+            var bigObsDict = new Dictionary<int, int> ();
             for (var i = 0; i < obstacleParameter.BigDataList.Count; i ++) {
-                dict.Add (i, obstacleParameter.BigDataList [i].Probability);
+                bigObsDict.Add (i, obstacleParameter.BigDataList [i].Probability);
             }
-            rand = ProbabilityCalclator.DetermineFromDict <int> (dict);
+            bigInd = ProbabilityCalclator.DetermineFromDict <int> (bigObsDict);
         }
         else {
-            rand = UnityEngine.Random.Range (0, obstacleParameter.BigDataList.Count);
+            bigInd = UnityEngine.Random.Range (0, obstacleParameter.BigDataList.Count);
         }
-        var sprite = obstacleParameter.BigDataList [rand].Sprite;
-        var name = (ObstacleParameter.Name)Enum.ToObject (typeof (ObstacleParameter.Name), rand);
+        var sprite = obstacleParameter.BigDataList [bigInd].Sprite;
+        var name = (ObstacleParameter.Name)Enum.ToObject (typeof (ObstacleParameter.Name), bigInd);
 
         bigObstacle.SetUp (bigHp, name, ObstacleParameter.Type.Enemyx2, sprite);
         obsList.Add (bigObstacle);
@@ -164,28 +164,28 @@ public class BigRow : MonoBehaviour {
     void MakeObstacle (ObstacleType type) {
 
         // 作成する数を決定する
-        var dict1 = new Dictionary<int, int> ();
+        var countDict = new Dictionary<int, int> ();
         if (type == ObstacleType.Up) {
             for (var i = 0; i < stageParameter.BigRowMakeUpObstacleProbability.Count; i ++) {
-                dict1.Add (i, stageParameter.BigRowMakeUpObstacleProbability [i]);
+                countDict.Add (i, stageParameter.BigRowMakeUpObstacleProbability [i]);
             }
         }
         else if (type == ObstacleType.Down) {
             for (var i = 0; i < stageParameter.BigRowMakeDownObstacleProbability.Count; i ++) {
-                dict1.Add (i, stageParameter.BigRowMakeDownObstacleProbability [i]);
+                countDict.Add (i, stageParameter.BigRowMakeDownObstacleProbability [i]);
             }
         }
-        var rand1 = ProbabilityCalclator.DetermineFromDict <int> (dict1) + 1;
+        var count = ProbabilityCalclator.DetermineFromDict <int> (countDict) + 1;
 
         // Obstacleの種類を決定する
-        var dict2 = new Dictionary<int, int> ();
+        var obsDict = new Dictionary<int, int> ();
         for (var i = 0; i < obstacleParameter.DataList.Count; i ++) {
-            dict2.Add (i, obstacleParameter.DataList [i].Probability);
+            obsDict.Add (i, obstacleParameter.DataList [i].Probability);
         }
 
         for (var i = 0; i < 3; i ++) {
             var obs = type == ObstacleType.Up ? upObstacle [i] : downObstacle [i];
-            if (i < rand1) {
+            if (i < count) {
                 obs.gameObject.SetActive (true);
 
                 var num = type == ObstacleType.Up ? upNumList [i] : downNumList [i];
@@ -193,11 +193,11 @@ public class BigRow : MonoBehaviour {
                 pos.x = init1xPosX [num];
                 obs.rect.anchoredPosition = pos;
 
-                var rand2 = ProbabilityCalclator.DetermineFromDict <int> (dict2);
-                var name = (ObstacleParameter.Name)Enum.ToObject (typeof (ObstacleParameter.Name), rand2);
-                var sprite = obstacleParameter.DataList [rand2].Sprite;
+                var ind = ProbabilityCalclator.DetermineFromDict <int> (obsDict);
+                var name = (ObstacleParameter.Name)Enum.ToObject (typeof (ObstacleParameter.Name), ind);
+                var sprite = obstacleParameter.DataList [ind].Sprite;
 
-                obs.SetUp (Row.hp, name, obstacleParameter.DataList [rand2].Type, sprite);
+                obs.SetUp (Row.hp, name, obstacleParameter.DataList [ind].Type, sprite);
 
                 obsList.Add (obs);
             }

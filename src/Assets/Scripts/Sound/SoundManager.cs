@@ -54,16 +54,16 @@ public class SoundManager : SingletonMono<SoundManager>
     /// 音楽ごとの最大ボリューム値.
     /// </summary>
     private static float maxBgmVolume(SoundManager.Bgm bgm) {
-        float num1 = 0.0f;
+        float volume = 0.0f;
         switch (bgm) {
             case SoundManager.Bgm.TITLE:
-                num1 = 0.8f;
+                volume = 0.8f;
                 break;
             case SoundManager.Bgm.STAGE:
-                num1 = 0.5f;
+                volume = 0.5f;
                 break;
         }
-        return num1;
+        return volume;
     }
 
     public static bool IsMute() {

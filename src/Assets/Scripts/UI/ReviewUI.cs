@@ -235,7 +235,7 @@ public class ReviewUI : BaseUI
         canvasGroup.blocksRaycasts = true;
         canvasGroup.interactable = false;
 
-        Action<Button[], float, float> animeScale = (btns, time, delay) => {
+        Action<Button[], float, float> animeScaleIn = (btns, time, delay) => {
             for (var i = 0; i < btns.Length; i++) {
                 btns [i].image.rectTransform.DOScale (1f, time).SetEase (Ease.OutBack).SetDelay (0.1f * i + delay).OnComplete (() => {
                     canvasGroup.interactable = true;
@@ -243,7 +243,7 @@ public class ReviewUI : BaseUI
             }
         };
 
-        Action<Button[], float, float> animeScale2 = (btns, time, delay) => {
+        Action<Button[], float, float> animeScaleOut = (btns, time, delay) => {
             for (var i = 0; i < btns.Length; i++) {
                 btns [i].interactable = false;
                 btns [i].image.rectTransform.DOScale (0f, time).SetEase (Ease.InBack).SetDelay (delay).OnUpdate (() => {
@@ -257,21 +257,21 @@ public class ReviewUI : BaseUI
             bg.rectTransform.DOScale (1f, 0.5f).SetEase (Ease.OutBack).OnComplete (() => {
                 ShowTextWord (pageType.one);
             });
-            animeScale (page1Btns, 0.5f, 0.5f);
+            animeScaleIn (page1Btns, 0.5f, 0.5f);
         }
 
         if (page == pageType.two) {
             HideTextWord ();
             ShowTextWord (pageType.two, 0.45f);
-            animeScale2 (page1Btns, 0.25f, 0f);
-            animeScale (page2Btns, 0.25f, 0.45f);
+            animeScaleOut (page1Btns, 0.25f, 0f);
+            animeScaleIn (page2Btns, 0.25f, 0.45f);
         }
 
         if (page == pageType.three) {
             HideTextWord ();
             ShowTextWord (pageType.three, 0.45f);
-            animeScale2 (page1Btns, 0.25f, 0f);
-            animeScale (page3Btns, 0.25f, 0.45f);
+            animeScaleOut (page1Btns, 0.25f, 0f);
+            animeScaleIn (page3Btns, 0.25f, 0.45f);
         }
     }
 

@@ -147,16 +147,16 @@ public class TitleController : MonoBehaviour
         moveCorner(rightCorner, rightPos);
         moveCorner(leftCorner, leftPos);
 
-        Action<Button, Vector2, float> ShowAnimeButtom = (btn, pos, delay) =>
+        Action<Button, Vector2, float> ShowAnimeButton = (btn, pos, delay) =>
         {
-            var backuPos = btn.image.rectTransform.anchoredPosition;
-            backuPos.x = pos.x;
-            backuPos.y = pos.y + 100f;
-            btn.image.rectTransform.anchoredPosition = backuPos;
+            var anchoredPos = btn.image.rectTransform.anchoredPosition;
+            anchoredPos.x = pos.x;
+            anchoredPos.y = pos.y + 100f;
+            btn.image.rectTransform.anchoredPosition = anchoredPos;
 
-            var backuPivot = btn.image.rectTransform.pivot;
-            backuPivot.y = 0;
-            btn.image.rectTransform.pivot = backuPivot;
+            var pivot = btn.image.rectTransform.pivot;
+            pivot.y = 0;
+            btn.image.rectTransform.pivot = pivot;
 
             float anchorPosY = pos.y - btn.image.rectTransform.sizeDelta.y / 2f;
             btn.image.color = new Color(1, 1, 1, 0);
@@ -184,13 +184,13 @@ public class TitleController : MonoBehaviour
                                     btn.image.rectTransform.DOScale(1, 0.08f)
                                         .OnComplete(() =>
                                         {
-                                            var backuPivot = btn.image.rectTransform.pivot;
-                                            backuPivot.y = 0.5f;
-                                            btn.image.rectTransform.pivot = backuPivot;
+                                            var pivot = btn.image.rectTransform.pivot;
+                                            pivot.y = 0.5f;
+                                            btn.image.rectTransform.pivot = pivot;
 
-                                            var backuPos = btn.image.rectTransform.anchoredPosition;
-                                            backuPos.y += btn.image.rectTransform.sizeDelta.y / 2f;
-                                            btn.image.rectTransform.anchoredPosition = backuPos;
+                                            var anchoredPos = btn.image.rectTransform.anchoredPosition;
+                                            anchoredPos.y += btn.image.rectTransform.sizeDelta.y / 2f;
+                                            btn.image.rectTransform.anchoredPosition = anchoredPos;
 
                                             if (btn == btnShop && GameManager.purchasableSkin)
                                             {
@@ -201,11 +201,11 @@ public class TitleController : MonoBehaviour
                         });
                 });
         };
-        ShowAnimeButtom(btnStart, startPos, 0.4f + waitTime);
-        ShowAnimeButtom(btnSound, soundPos, 0.75f + waitTime);
-        ShowAnimeButtom(btnRanking, rankPos, 0.9f + waitTime);
-        ShowAnimeButtom(btnShop, shopPos, 1.05f + waitTime);
-        ShowAnimeButtom(btnNoAds, adsPos, 1.2f + waitTime);
+        ShowAnimeButton(btnStart, startPos, 0.4f + waitTime);
+        ShowAnimeButton(btnSound, soundPos, 0.75f + waitTime);
+        ShowAnimeButton(btnRanking, rankPos, 0.9f + waitTime);
+        ShowAnimeButton(btnShop, shopPos, 1.05f + waitTime);
+        ShowAnimeButton(btnNoAds, adsPos, 1.2f + waitTime);
 
         topBtns.rectTransform
              .DOAnchorPos(topBtnsPos, 0.65f)

@@ -102,17 +102,17 @@ public class ResultUI : BaseUI
 
     private void Reset()
     {
-        Action<Text, float> transform = (txt, y) =>
+        Action<Text, float> moveText = (txt, y) =>
         {
             txt.DOFade(0, 0);
             Vector2 pos = txt.rectTransform.anchoredPosition;
             pos.y += y;
             txt.rectTransform.anchoredPosition = pos;
         };
-        transform(textWord1, -500);
-        transform(textWord2, -500);
-        transform(textScore, -500);
-        transform(textBest, -500);
+        moveText(textWord1, -500);
+        moveText(textWord2, -500);
+        moveText(textScore, -500);
+        moveText(textBest, -500);
 
         Action<Button, float> movePos = (btn, y) =>
         {
@@ -196,12 +196,12 @@ public class ResultUI : BaseUI
                 .OnStart(() => textWord1.DOFade(1, 0.5f));
             textScore.rectTransform.DOAnchorPos(scorePos, 0.5f).SetDelay(0.5f).SetEase(Ease.OutCubic)
                 .OnStart(() => textScore.DOFade(1, 0.5f))
-                .OnComplete(() => DOTween.To(() => score, max => score = max, StageController.score, 1f));
+                .OnComplete(() => DOTween.To(() => score, n => score = n, StageController.score, 1f));
             textWord2.rectTransform.DOAnchorPos(word2Pos, 0.5f).SetDelay(0.7f).SetEase(Ease.OutCubic)
                 .OnStart(() => textWord2.DOFade(1, 0.5f));
             textBest.rectTransform.DOAnchorPos(bestPos, 0.5f).SetDelay(0.7f).SetEase(Ease.OutCubic)
                 .OnStart(() => textBest.DOFade(1, 0.5f))
-                .OnComplete(() => DOTween.To(() => bestScore, max => bestScore = max, GameManager.bestScore, 1f));
+                .OnComplete(() => DOTween.To(() => bestScore, n => bestScore = n, GameManager.bestScore, 1f));
 
             Action<Button, Vector2, float> effect = (btn, _pos, _delay) =>
             {

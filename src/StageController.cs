@@ -156,7 +156,7 @@ public class StageController : MonoBehaviour
         rightCollider.size = new Vector2(rightRect.width, rightRect.height);
         leftCollider.size = new Vector2(leftRect.width, leftRect.height);
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < Row.maxRow; i++)
         {
             var poolRow = Instantiate(rowPrefab);
             poolRow.transform.SetParent(rowBox.transform, false);
@@ -541,12 +541,12 @@ public class StageController : MonoBehaviour
             var time = 0f;
             if (rowList[i].tag == "Row")
             {
-                time = 0.1f;
+                time = Row.continueBreakTime;
                 rowList[i].GetComponent<Row>().ContinueBreak();
             }
             else if (rowList[i].tag == "BigRow")
             {
-                time = 0.2f;
+                time = BigRow.continueBreakTime;
                 rowList[i].GetComponent<BigRow>().ContinueBreak();
             }
             yield return new WaitForSeconds(time);

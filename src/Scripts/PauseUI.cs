@@ -51,7 +51,7 @@ public class PauseUI : BaseUI
         
          Hide(() => {
             StageController.retry = true;
-            SceneManager.LoadScene(1);
+            SceneManager.LoadScene((int)GameManager.Scene.GAME);
         });
     }
 
@@ -60,7 +60,7 @@ public class PauseUI : BaseUI
         SoundManager.PlaySe(SoundManager.Se.BUTTON);
         ui.DOFade(1, 0.5f);
         Hide(() => {
-            SceneManager.LoadScene(0);
+            SceneManager.LoadScene((int)GameManager.Scene.MAIN);
         });
     }
 

@@ -711,7 +711,7 @@ public class Obstacle : MonoBehaviour
                     break;
                 case ObstacleParameter.Name.PowerUp:
                     SoundManager.PlaySe(SoundManager.Se.ITEM);
-                    if(ball.powerUpPoint < 4)
+                    if(ball.powerUpPoint < Ball.maxPowerUpPoint)
                     {
                         ball.PowerUp();
                         AddPopUpText($"POWER x {ball.powerUpPoint}", Color.white);

@@ -66,7 +66,7 @@ public class RankingUI : BaseUI
         RectTransform rt = childRank.GetComponent<RectTransform>();
         float startHeight = rt.anchoredPosition.y;
         sizeY = rt.sizeDelta.y;
-        for (int i = 0; i < 200; i++)
+        for (int i = 0; i < Ranking.maxRank; i++)
         {
             Child child = new Child();
             if (i == 0)
@@ -166,7 +166,7 @@ public class RankingUI : BaseUI
 
         int max = childCount >= 10 ? 10 : childCount;
         int index = 0;
-        for (int i = 0; i < 200; i++)
+        for (int i = 0; i < Ranking.maxRank; i++)
         {
             if (i < childCount)
             {

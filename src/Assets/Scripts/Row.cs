@@ -62,7 +62,7 @@ public class Row : MonoBehaviour
     }
 
     public static float rectPosY {
-        get{ return interval * rowNum + BigRow.rowNum * 176f; }
+        get{ return interval * rowNum + BigRow.rowNum * BigRow.interval; }
     }
 
     public const string tagName = "Row";

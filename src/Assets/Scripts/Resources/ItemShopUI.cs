@@ -193,7 +193,7 @@ public class ItemShopUI : BaseUI {
         if (type == GameManager.Type.Ball) {
             tweenShuffleBall.Kill();
 
-            int randomIndex = UnityEngine.Random.Range(0, 5);
+            int randomIndex = UnityEngine.Random.Range(0, maxShuffle);
             Image ballImage = btnItemList(type)[0].transform.Find("Ball").GetComponent<Image>();
             ballImage.sprite = itemParameter.BallList[shuffleBallNum[randomIndex]].Sprite;
             tweenShuffleBall = DOVirtual.DelayedCall(shuffleTime, ()=>{
@@ -205,7 +205,7 @@ public class ItemShopUI : BaseUI {
         } else {
             tweenShuffleFlipper.Kill();
 
-            int randomIndex = UnityEngine.Random.Range(0, 5);
+            int randomIndex = UnityEngine.Random.Range(0, maxShuffle);
             Image flipperImage = btnItemList(type)[0].transform.Find("Flipper").GetComponent<Image>();
             flipperImage.sprite = itemParameter.FlipperList[shuffleFlipperNum[randomIndex]].LeftSprite;
             tweenShuffleFlipper = DOVirtual.DelayedCall(shuffleTime, ()=>{

@@ -161,7 +161,7 @@ public class Ball : MonoBehaviour {
     public void ScallUp () {
         if (!scallUp) {
             transform.DOScale (scallUpSize, 0.15f).SetEase (Ease.OutBack);
-            if (powerUpPoint > 1) fireEffect.transform.DOScale (scallUpSize, 0.15f);
+            if (powerUpPoint > minPowerUpPoint) fireEffect.transform.DOScale (scallUpSize, 0.15f);
             scallUp = true;
         }
     }
@@ -204,7 +204,7 @@ public class Ball : MonoBehaviour {
         Pause ();
 
         popEffect.Play ();
-        if (powerUpPoint > 1) {
+        if (powerUpPoint > minPowerUpPoint) {
             fireEffect.Stop ();
             fireEffect.transform.DOScale (0f, 0.6f);
         }

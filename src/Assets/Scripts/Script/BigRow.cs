@@ -51,7 +51,7 @@ public class BigRow : MonoBehaviour {
     public static int rowNum { get; private set; }
 
     public static float rectPosY {
-        get { return Row.rowNum * 88f + rowNum * interval + 44f; }
+        get { return Row.rowNum * Row.interval + rowNum * interval + 44f; }
     }
 
     public RectTransform rect { get; private set; }
@@ -139,14 +139,14 @@ public class BigRow : MonoBehaviour {
         downNumList.Shuffle ();
 
         // Upのオブジェクトを作成する
-        if (stageParameter.BigRowMakeUpObstacleProbability.FindAll (n => n.Equals (0)).Count < 3) {
+        if (stageParameter.BigRowMakeUpObstacleProbability.FindAll (n => n.Equals (0)).Count < maxObstacle) {
             MakeObstacle (ObstacleType.Up);
         }
         else {
             upObstacle.ForEach (n => n.gameObject.SetActive (false));
         }
 
-        if (stageParameter.BigRowMakeDownObstacleProbability.FindAll (n => n.Equals (0)).Count < 3) {
+        if (stageParameter.BigRowMakeDownObstacleProbability.FindAll (n => n.Equals (0)).Count < maxObstacle) {
             MakeObstacle (ObstacleType.Down);
         }
         else {
@@ -183,7 +183,7 @@ public class BigRow : MonoBehaviour {
             obsDict.Add (i, obstacleParameter.DataList [i].Probability);
         }
 
-        for (var i = 0; i < 3; i ++) {
+        for (var i = 0; i < maxObstacle; i ++) {
             var obs = type == ObstacleType.Up ? upObstacle [i] : downObstacle [i];
             if (i < count) {
                 obs.gameObject.SetActive (true);

@@ -343,7 +343,7 @@ public class TitleController : MonoBehaviour
     {
         Hide(() =>
         {
-            SceneManager.LoadScene(1);
+            SceneManager.LoadScene((int)GameManager.Scene.GAME);
         });
         SoundManager.PlaySe(SoundManager.Se.BUTTON);
     }

@@ -79,7 +79,7 @@ public class BtnItem : MonoBehaviour
         costPoint = cost;
         itemName = name;
 
-        itemImage.sprite = sprite == null ? null : sprite;
+        itemImage.sprite = sprite;
         textCost.text = cost.ToString("#,0");
         textName.text = itemName;
 

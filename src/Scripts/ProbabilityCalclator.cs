@@ -59,8 +59,7 @@ public static class ProbabilityCalclator
         float sum = 0f; // サイコロ最大値 Dictionaryの合計値
         foreach (var item in new List<float>(targetDict.Values))
         {
-            float value = (float)item;
-            sum += value;
+            sum += item;
         }
 
         float temp = Random.Range(0, sum); // サイコロを振る

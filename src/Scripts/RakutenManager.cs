@@ -94,11 +94,7 @@ public class RakutenManager : SingletonMono<RakutenManager>
 
     public static void OpenPortal()
     {
-        float time = 0.0f;
-
-        float waitTime = time;
-
-        CoroutineUtils.CallWaitForSeconds(waitTime, () =>
+        CoroutineUtils.CallWaitForSeconds(0f, () =>
         {
             RakutenReward.GetInstance().OpenPortal();
         });

@@ -288,8 +288,7 @@ public class Obstacle : MonoBehaviour
         Action triangleCollider = () => {
             var poly = gameObject.AddComponent<PolygonCollider2D>();
 
-            Vector2[] points = null;
-            points = new Vector2[] { new Vector2(0f, 44f), new Vector2(-38.5f, -22.1f), new Vector2(38.5f, -22.1f) };
+            var points = new Vector2[] { new Vector2(0f, 44f), new Vector2(-38.5f, -22.1f), new Vector2(38.5f, -22.1f) };
             poly.SetPath(0, points);
 
             coll = poly;
@@ -298,8 +297,7 @@ public class Obstacle : MonoBehaviour
         Action bigTriangleCollider = () => {
             var poly = gameObject.AddComponent<PolygonCollider2D>();
 
-            Vector2[] points = null;
-            points = new Vector2[] { new Vector2(0f, 87.5f), new Vector2(-77.3f, -44.4f), new Vector2(77.3f, -44.4f) };
+            var points = new Vector2[] { new Vector2(0f, 87.5f), new Vector2(-77.3f, -44.4f), new Vector2(77.3f, -44.4f) };
             poly.SetPath(0, points);
 
             coll = poly;
@@ -718,7 +716,7 @@ public class Obstacle : MonoBehaviour
                     }
                     break;
                 case ObstacleParameter.Name.Plus:
-                    StageController.Instance.PlusBall((Vector2)transform.transform.position, ball);
+                    StageController.Instance.PlusBall(transform.position, ball);
                     SoundManager.PlaySe(SoundManager.Se.ITEM);
                     AddPopUpText("+BALL", Color.white);
                     break;

@@ -134,8 +134,7 @@ public class Ranking
             int weekDayOffset = (int)WeekType;
             if (WeekType == Week.Monday)
             {
-                var d = nowDateTime;
-                if (d.Hour < 4) weekDayOffset = -7;
+                if (nowDateTime.Hour < 4) weekDayOffset = -7;
             }
             var date = nowDateTime.AddDays(weekDayOffset);
             return new DateTime(date.Year, date.Month, date.Day, 4, 0, 0);
@@ -167,7 +166,7 @@ public class Ranking
     {
         // NCMB作法に乗っ取り初期化を行う
         GameObject resource = (GameObject)Resources.Load("NCMBSettings");
-        GameObject obj = UnityEngine.Object.Instantiate(resource) as GameObject;
+        GameObject obj = UnityEngine.Object.Instantiate(resource);
         obj.name = resource.name;
 
         if (!DataSerializer.ExistsData(string.Format("{0}", GameManager.Save.UserId)))
@@ -303,8 +302,7 @@ public class Ranking
             }
             else
             {
-                int n = System.Convert.ToInt32(objList[0][Key.Count.ToString()]);
-                playerCount = n;
+                playerCount = System.Convert.ToInt32(objList[0][Key.Count.ToString()]);
 
                 // サーバーに問い合わせを仕様とした場合
                 // GameManager.playCountが0以上は全てにおいて

@@ -197,7 +197,7 @@ public class RankingUI : BaseUI
                 }
                 childList[i].ChildRank.SetActive(true);
                 childList[i].TextNum.text = equalCount.ToString();
-                childList[i].TextName.text = name.ToString();
+                childList[i].TextName.text = name;
                 childList[i].TextScore.text = score.ToString("#,0");
 
                 if (i < max)

@@ -162,7 +162,7 @@ public class Row : MonoBehaviour
             if (isActive) {
                 //障害物のセットアップ
                 int ind = ProbabilityCalclator.DetermineFromDict (obsDict);
-                ObstacleParameter.Name nameType = (ObstacleParameter.Name)System.Enum.ToObject (typeof(ObstacleParameter.Name), ind);
+                ObstacleParameter.Name nameType = (ObstacleParameter.Name)ind;
                 ObstacleParameter.Type obsType = obstacleParameter.DataList [ind].Type;
                 Sprite sprite = obstacleParameter.DataList [ind].Sprite;
 

@@ -123,7 +123,7 @@ public class BigRow : MonoBehaviour {
             bigInd = UnityEngine.Random.Range (0, obstacleParameter.BigDataList.Count);
         }
         var sprite = obstacleParameter.BigDataList [bigInd].Sprite;
-        var name = (ObstacleParameter.Name)Enum.ToObject (typeof (ObstacleParameter.Name), bigInd);
+        var name = (ObstacleParameter.Name)bigInd;
 
         bigObstacle.SetUp (bigHp, name, ObstacleParameter.Type.Enemyx2, sprite);
         obsList.Add (bigObstacle);
@@ -194,7 +194,7 @@ public class BigRow : MonoBehaviour {
                 obs.rect.anchoredPosition = pos;
 
                 var ind = ProbabilityCalclator.DetermineFromDict <int> (obsDict);
-                var name = (ObstacleParameter.Name)Enum.ToObject (typeof (ObstacleParameter.Name), ind);
+                var name = (ObstacleParameter.Name)ind;
                 var sprite = obstacleParameter.DataList [ind].Sprite;
 
                 obs.SetUp (Row.hp, name, obstacleParameter.DataList [ind].Type, sprite);

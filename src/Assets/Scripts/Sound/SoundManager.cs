@@ -156,8 +156,7 @@ public class SoundManager : SingletonMono<SoundManager>
         DOTween.To(() => bgmSource.volume, (float n) => bgmSource.volume = n, 0, inTime)
             .OnComplete(() => {
                 bgmSource.loop = loop;
-                int num = (int)bgm;
-                bgmSource.clip = bgmClip[num];
+                bgmSource.clip = bgmClip[(int)bgm];
                 bgmSource.Play();
                 DOTween.To(() => bgmSource.volume, (float n) => bgmSource.volume = n, maxBgmVolume(bgm), outTime);
             });
@@ -179,14 +178,13 @@ public class SoundManager : SingletonMono<SoundManager>
     {
         CoroutineUtils.CallWaitForSeconds(time, () =>
         {
-            int num = (int)se;
             if (se == Se.BUTTON || se == Se.FLIPPER || se == Se.GAME_OVER || se == Se.LEVEL_UP || se == Se.REWARD)
             {
-                se1Source.PlayOneShot(seClip[num]);
+                se1Source.PlayOneShot(seClip[(int)se]);
             }
             else
             {
-                se2Source.PlayOneShot(seClip[num]);
+                se2Source.PlayOneShot(seClip[(int)se]);
             }
         });
     }

@@ -24,7 +24,6 @@ public class ItemPurchaseUI : BaseUI
     [SerializeField] private Image ball;
     [SerializeField] private Image flipper;
     private int itemNum;
-    private int _costPoint;
     private int costPoint;
     private GameManager.Type Type;
     private float? initY = null;

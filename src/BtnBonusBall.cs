@@ -102,11 +102,13 @@ public class BtnBonusBall : MonoBehaviour
     {
         show = false;
 
-        if (loopTween != null && loopTween.IsPlaying())
+        if (loopTween != null)
         {
             loopTween.Kill();
         }
 
+        // スライドインの途中なら止める
+        button.image.rectTransform.DOKill();
         button.image.rectTransform.DOAnchorPosX(initPos.x, 0.5f)
             .SetEase(Ease.InCubic)
             .OnComplete(() =>

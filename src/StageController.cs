@@ -348,6 +348,7 @@ public class StageController : MonoBehaviour
             if (t.phase == TouchPhase.Moved || t.phase == TouchPhase.Stationary)
             {
                 var i = fingerList.FindIndex(n => n.Id == t.fingerId);
+                if (i < 0) continue;
                 var pos = fingerList[i].Position;
                 if (both(pos))
                 {
@@ -367,6 +368,7 @@ public class StageController : MonoBehaviour
             if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
             {
                 var i = fingerList.FindIndex(n => n.Id == t.fingerId);
+                if (i < 0) continue;
                 var pos = fingerList[i].Position;
                 if (both(pos))
                 {

@@ -1,6 +1,7 @@
 // The rules, branches and error paths the jobs rest on.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -74,6 +75,10 @@ public class RankingTests
         Ranking.RankInUpdate(950, "me2");
         Assert.Single(Ranking.weekRankList, r => r.UserId == Ranking.userId);
         Assert.Equal(950, Ranking.weekBestScore);
+        // a week's best below one's all-time best leaves the all-time board as it is
+        Ranking.weekRankList.RemoveAll(r => r.UserId == Ranking.userId);
+        Ranking.RankInUpdate(920, "me3");
+        Assert.Equal(950, Ranking.allRankList.Single(r => r.UserId == Ranking.userId).Score);
     }
 
     [Fact]
@@ -105,6 +110,17 @@ public class ProbabilityTests
         }
         int hits = Enumerable.Range(0, 4000).Count(_ => ProbabilityCalclator.DetectFromPercent(12.5f));
         Assert.InRange(hits, 350, 650);
+        // a fraction below one percent still wins, on a phone that writes decimals with a comma too
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.InRange(Enumerable.Range(0, 4000).Count(_ => ProbabilityCalclator.DetectFromPercent(0.5f)), 1, 60);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
 

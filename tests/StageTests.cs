@@ -51,6 +51,11 @@ public class StageTests
         Assert.True(right.shot && left.shot);
         game.Run("release");
         Assert.False(right.shot || left.shot);
+
+        // a finger already down when the stage loads is let go of without a swing
+        using var held = new Game();
+        held.Run("wait 4", "touch 100 300", "click btnStart", "wait 6", "release", "wait 0.1");
+        Assert.False(StageController.Instance.gameOver);
     }
 
     [Fact]
@@ -161,6 +166,8 @@ public class StageTests
         int balls = StageController.Instance.ballList.Count;
         Assert.Contains("[ad] reward video shown", game.Run("click bonusBall", "wait 7"));
         Assert.Equal(balls + GameManager.Instance.stageParameter.MaxBonusBall, StageController.Instance.ballList.Count);
+        // hidden after its video, it can't be clicked again
+        Assert.Contains("not clickable: bonusBall", game.Run("click bonusBall"));
     }
 
     [Fact]
@@ -235,8 +242,11 @@ public class StageTests
         game.SkipToResult();
         Assert.Equal("0", ResultUI.Instance.textScore.text);
         Assert.Equal("50", ResultUI.Instance.textBest.text);
-        Assert.Contains("clicked btnRewardVideo", game.Run("click btnRewardVideo", "wait 5"));
+        var output = game.Run("click btnRewardVideo", "wait 5");
+        Assert.Contains("clicked btnRewardVideo", output);
         Assert.Equal(300, GameManager.cashPoint);
+        // the banner taken away for the video comes back after it
+        Assert.Matches("banner removed[\\s\\S]*banner RECTANGLE", output);
         // a video asked for before the next one is available gives nothing, then or at a later video
         AdVideo.Show(null);
         game.Run("wait 0.02");

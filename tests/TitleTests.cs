@@ -114,12 +114,22 @@ public class TitleTests
         using var game = new Game(lang: "ja_JP.UTF-8");
         game.ToStage();
         game.SkipToResult();
+        game.Run("click btnRetry", "wait 7");
+        game.SkipToResult();
         game.Run("click btnHome", "wait 4");
         var badge = TitleController.Instance.rakutenBadge;
         Assert.True(badge.activeSelf);
+        // the action is logged once a run of the app
         Assert.Equal("1", badge.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
         Assert.Contains("[rakuten] portal opened", game.Run("click btnRakuten", "wait 1"));
         Assert.False(badge.activeSelf);
+        // with no video ready the portal opens at once and the banner comes back
+        game.Run("wait 3");
+        AdVideo.Show(null);
+        TitleController.Instance.OnClickRakuten();
+        var output = game.Run("wait 1");
+        Assert.Contains("[rakuten] portal opened", output);
+        Assert.Matches("banner removed[\\s\\S]*banner BANNER", output);
     }
 
     [Fact]

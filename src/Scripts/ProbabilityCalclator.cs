@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// 確率計算するよん
@@ -19,9 +20,9 @@ public static class ProbabilityCalclator
     {
         int mark = 0;
 
-        if (percent.ToString().IndexOf(".") > 0)
+        if (percent.ToString(CultureInfo.InvariantCulture).IndexOf(".") > 0)
         {
-            mark = percent.ToString().Split('.')[1].Length;
+            mark = percent.ToString(CultureInfo.InvariantCulture).Split('.')[1].Length;
         }
 
         int scale = (int)Mathf.Pow(10, mark);

@@ -85,7 +85,7 @@ public class RakutenManager : SingletonMono<RakutenManager>
     static bool log;
     public static void LogAction()
     {
-        if (GameManager.LanguageType != GameManager.Language.Japanese && !log) return;
+        if (GameManager.LanguageType != GameManager.Language.Japanese || log) return;
         log = true;
 
         RakutenReward.GetInstance().LogAction("YOUR_ACTION_CODE");

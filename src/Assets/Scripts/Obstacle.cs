@@ -610,14 +610,15 @@ public class Obstacle : MonoBehaviour
                 StageController.Instance.AddCashPoint(cash);
             }
 
+            //残っている時は上で鳴らしている
             if (obsName != ObstacleParameter.Name.Bumper)
             {
-                SoundManager.PlaySe(SoundManager.Se.ENEMY);
+                if (hitPoint <= 0) SoundManager.PlaySe(SoundManager.Se.ENEMY);
                 ball.AddSpeed(false);
             }
             else
             {
-                SoundManager.PlaySe(SoundManager.Se.BUMPER);
+                if (hitPoint <= 0) SoundManager.PlaySe(SoundManager.Se.BUMPER);
                 ball.AddSpeed(true);
             }
         }

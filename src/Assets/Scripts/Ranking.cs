@@ -313,11 +313,14 @@ public class Ranking
 
                     // 反映
                     objList[0][Key.Count.ToString()] = playerCount;
-                    objList[0].SaveAsync();
+                    objList[0].SaveAsync((NCMBException _e) =>
+                    {
+                        if (_e != null) return;
 
-                    // 反映済み
-                    GameManager.playCount = 0;
-                    DataSerializer.SetData(string.Format("{0}", GameManager.Save.PlayCount), GameManager.playCount, false);
+                        // 反映済み
+                        GameManager.playCount = 0;
+                        DataSerializer.SetData(string.Format("{0}", GameManager.Save.PlayCount), GameManager.playCount, false);
+                    });
                 }
             }
         });
@@ -393,7 +396,7 @@ public class Ranking
                 {
                     // 既にスコアが存在する場合はスコアを更新
                     var idx = allRankList.FindIndex(n => n.UserId == userId);
-                    allRankList[idx].Score = score;
+                    allRankList[idx].Score = Math.Max(allRankList[idx].Score, score);
                     allRankList[idx].UserName = userName;
 
                     // 降順に並べ替え

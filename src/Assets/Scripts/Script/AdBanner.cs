@@ -87,8 +87,8 @@ public class AdBanner : SingletonMono<AdBanner> {
 
     public static void Hide (float time = 0f) {
         if (AdType != Type.NONE) {
+            AdType = Type.NONE;
             CoroutineUtils.CallWaitForSeconds (time, ()=> {
-                AdType = Type.NONE;
                 IronSource.Agent.destroyBanner ();
             });
         }

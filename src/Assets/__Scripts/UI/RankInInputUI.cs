@@ -81,11 +81,13 @@ public class RankInInputUI : BaseUI
     //シーンが読み込まれたら再び表示できるようにする。
     void Start()
     {
-        SceneManager.sceneLoaded +=
-            delegate (Scene scene, LoadSceneMode mode)
-            {
-                canBeDisplayed = true;
-            };
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        canBeDisplayed = true;
     }
 
     // Update is called once per frame

@@ -417,6 +417,7 @@ public class TitleController : MonoBehaviour
         else
         {
             RakutenManager.OpenPortal();
+            AdBanner.Show(AdBanner.Type.BANNER);
         }
     }
 }

@@ -52,7 +52,7 @@ public class StageTests
         game.Run("release");
         Assert.False(right.shot || left.shot);
 
-        // a finger already down when the stage loads is let go of without a swing
+        // a finger already down when the stage loads moves and lifts without an error
         using var held = new Game();
         held.Run("wait 4", "touch 100 300", "click btnStart", "wait 6", "release", "wait 0.1");
         Assert.False(StageController.Instance.gameOver);
